@@ -134,7 +134,7 @@ namespace ConfigurationManager
                     startCond = TranslatorService.CreateInstance(allTranslators);
                 }
 
-                if (startCond == Model.StartCondition.Success)
+                if (startCond == Model.StartCondition.Ok)
                 {
                     App app = new App();
                     app.InitializeComponent();

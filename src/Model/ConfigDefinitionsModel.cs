@@ -74,7 +74,7 @@ namespace ConfigurationManager.Model
         public ConfigDefinitionsModel(string fileName)
         {
             // [name].trans.xml
-            int i = fileName.LastIndexOf('\\') + 1;
+            int i = fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
             // The name is the file name cut at its last dot. For C:\d\Cat_Read.trans.xml this
             // gives "Cat_Read.trans", and "Cat_Read" would only result if the path held no second
             // extension.
@@ -106,7 +106,7 @@ namespace ConfigurationManager.Model
             string cwd = System.IO.Directory.GetCurrentDirectory();
 
             // dtd files are next to xml files
-            Directory.SetCurrentDirectory(fileName.Substring(0, fileName.LastIndexOf('\\')));
+            Directory.SetCurrentDirectory(fileName.Substring(0, fileName.LastIndexOf(Path.DirectorySeparatorChar)));
 
             try
             {
@@ -114,6 +114,7 @@ namespace ConfigurationManager.Model
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.ValidationType = ValidationType.DTD;
                 settings.DtdProcessing = DtdProcessing.Parse;
+                settings.XmlResolver = new XmlUrlResolver();
                 settings.IgnoreComments = true;
                 settings.IgnoreWhitespace = true;
 

@@ -242,15 +242,16 @@ namespace ConfigurationManager.Model
 			XmlReaderSettings xmlSettings = new XmlReaderSettings ();
 			xmlSettings.ValidationType = ValidationType.DTD;
 			xmlSettings.DtdProcessing = DtdProcessing.Parse;
+			xmlSettings.XmlResolver = new XmlUrlResolver ();
 			xmlSettings.IgnoreComments = true;
 			xmlSettings.IgnoreWhitespace = true;
 
 			// The working directory is switched to the file's folder so the relative DTD reference
 			// resolves there. It is restored in finally, even on failure.
 			var currentJob = Directory.GetCurrentDirectory ();
-			// Expects a '\\' in the path. Without one, LastIndexOf returns -1 and Substring throws
-			// before the try block, so the exception reaches the caller.
-			Directory.SetCurrentDirectory (xmlFile.Substring (0, xmlFile.LastIndexOf ('\\')));
+			// Expects a directory separator in the path. Without one, LastIndexOf returns -1 and
+			// Substring throws before the try block, so the exception reaches the caller.
+			Directory.SetCurrentDirectory (xmlFile.Substring (0, xmlFile.LastIndexOf (Path.DirectorySeparatorChar)));
 			try {
 				using (FileStream fs = new FileStream (xmlFile, FileMode.Open, FileAccess.Read, FileShare.Read)) {
 					using (XmlReader xml = XmlReader.Create (fs, xmlSettings)) {

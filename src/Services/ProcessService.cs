@@ -55,7 +55,7 @@ namespace ConfigurationManager.Services
         {
             // With the shell in use, name can be a document opened by its associated program under
             // the given verb. Process.Start can return null when no new process is started.
-            return Process.Start(new ProcessStartInfo(name) { Verb = action });
+            return Process.Start(new ProcessStartInfo(name) { Verb = action, UseShellExecute = true });
         }
     }
 }

@@ -46,12 +46,12 @@ namespace ConfigurationManager.Services
         private string GetFileLocation(string binPath)
         {
             // A file in the user's profile wins over the one beside the binaries.
-            string fileName = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\" + theoremProps;
+            string fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), theoremProps);
             
             //Check for the file (and fall back to bin directory if not)
             if (!File.Exists(fileName))
             {
-                fileName = binPath + "\\" + theoremProps;
+                fileName = Path.Combine(binPath, theoremProps);
             }
             return fileName;
         }

@@ -323,6 +323,8 @@ namespace ConfigurationManager.ViewModel
         {
             string newName;
             _model.CopyOptions(out newName);
+            // The model selects the copy, so the view is told as after New and Delete.
+            OnPropertyChanged("UserOptions");
             // The model reports a failed copy by leaving the new name null or empty.
             if (string.IsNullOrEmpty(newName))
             {
