@@ -28,6 +28,8 @@ namespace ConfigurationManager.Tests
             while (!Directory.Exists(Path.Combine(stubs, "stubs", "tsinst")))
                 stubs = Path.GetDirectoryName(stubs);
             Copy(Path.Combine(stubs, "stubs", "tsinst"), TsInst);
+            // The user's folders are only found once they exist.
+            Directory.CreateDirectory(Path.Combine(Root, ".config"));
             Environment.SetEnvironmentVariable("TS_INST", TsInst);
             Environment.SetEnvironmentVariable("TS_3DPDF_PUBLISH_DIR", Path.Combine(TsInst, "publish"));
             Environment.SetEnvironmentVariable("HOME", Root);

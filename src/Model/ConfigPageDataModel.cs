@@ -140,7 +140,8 @@ namespace ConfigurationManager.Model
             get { return _userValue; }
             set
             {
-                if (_userValue != value)
+                var changed = _userValue != value;
+                if (changed)
                 {
                     // Check numeric value
                     if (!string.IsNullOrEmpty(value))
@@ -161,13 +162,17 @@ namespace ConfigurationManager.Model
                         OnPropertyChanged("CanReset");
                     }
                     EnableChildren();
-                    OnPropertyChanged("Value");
                 }
 
-                // Check if we should load new mask information
+                // Check if we should load new mask information. This comes before Value is raised,
+                // because storing the set on that change rewrites the mask file from the children.
                 if (_type == OptionType.MFile && System.IO.File.Exists(_userValue))
                 {
                     LoadMaskFile();
+                }
+                if (changed)
+                {
+                    OnPropertyChanged("Value");
                 }
             }
         }
