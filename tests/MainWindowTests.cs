@@ -81,7 +81,7 @@ namespace ConfigurationManager.Tests
         }
 
         [Fact]
-        public void AnEditedValueIsSavedAndComesBackWhenTheSetIsChosenAgain()
+        public void AnEditedValueIsSavedComesBackWithItsSetAndIsReset()
         {
             _vm.NewCommand.Execute(null);
             var set = _vm.UserOptions;
@@ -91,6 +91,9 @@ namespace ConfigurationManager.Tests
             Assert.Equal("3", Option("Retries").Value);
             _vm.UserOptions = set;
             Assert.Equal("5", Option("Retries").Value);
+            Table.ResetDataCommand.Execute(Option("Retries"));
+            Assert.Equal("3", Option("Retries").Value);
+            Assert.Empty(Saved(SetFile("New Option")).GetCommands());
         }
 
         [Fact]
