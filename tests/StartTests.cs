@@ -73,7 +73,6 @@ namespace ConfigurationManager.Tests
             using (var inst = new Installation())
             {
                 Directory.CreateDirectory(inst.UserPath);
-                File.Copy(Path.Combine(inst.TsInst, "configure", "options.dtd"), Path.Combine(inst.UserPath, "options.dtd"));
                 File.WriteAllText(Path.Combine(inst.UserPath, "Saved.xml"),
                     "<?xml version=\"1.0\" encoding=\"utf-8\"?><!DOCTYPE options SYSTEM \"options.dtd\">" +
                     "<options name=\"CATIA5_NX\" description=\"Kept\"><page name=\"General\">" +
