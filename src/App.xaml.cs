@@ -62,10 +62,11 @@ namespace ConfigurationManager
                 {
                     foreach (var line in File.ReadLines(batFile))
                     {
-                        if (line.StartsWith("set", StringComparison.OrdinalIgnoreCase))
+                        if (line.StartsWith("set", StringComparison.OrdinalIgnoreCase) && line.Contains('='))
                         {
                             // Takes the text between the first space and the first '=', so "set
-                            // TS_INST=C:\ts" gives the key "TS_INST".
+                            // TS_INST=C:\ts" gives the key "TS_INST". Lines without '=', such as
+                            // "setlocal", are skipped.
                             string key = line.Substring(line.IndexOf(' ') + 1);
                             key = key.Substring(0, key.IndexOf('='));
                             string value = line.Substring(line.IndexOf('=') + 1);

@@ -107,6 +107,9 @@ namespace ConfigurationManager.Tests
             Assert.Equal(new[] { "Portrait page with the model view", "Landscape page with the model view and a parts list" },
                 vm.Files.Select(f => f.Description));
             Assert.True(vm.ApplyCommand.CanExecute(null));
+            File.WriteAllLines(list, new[] { Publish("defaultManifest.xml"), Publish("moved.xml"), Publish("landscape.xml") });
+            vm.TemplateListFile = list;
+            Assert.Equal(new[] { "defaultManifest.xml", "moved.xml", "landscape.xml" }, vm.Files.Select(f => Path.GetFileName(f.Name)));
         }
 
         [Fact]

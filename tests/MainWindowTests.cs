@@ -125,8 +125,11 @@ namespace ConfigurationManager.Tests
             Assert.False(_vm.DeleteCommand.CanExecute(null));
             _vm.NewCommand.Execute(null);
             Assert.True(_vm.DeleteCommand.CanExecute(null));
+            Option("Retries").Value = "5";
             _vm.DeleteCommand.Execute(null);
             Assert.False(File.Exists(SetFile("New Option")));
+            Assert.False(_vm.CanEditOptions);
+            Assert.Equal("3", Option("Retries").Value);
             Assert.Equal(new[] { "<default>" }, _vm.OptionDefinitions.Select(o => o.Name));
         }
 
@@ -138,6 +141,10 @@ namespace ConfigurationManager.Tests
             Assert.False(File.Exists(SetFile("New Option")));
             _vm.Description = "For the workshop";
             Assert.Equal("For the workshop", Saved(SetFile("Renamed")).Description);
+            var unsaved = new UserOptionsModel("CATIA5_NX", "Unsaved", "");
+            unsaved.Name = "Named";
+            unsaved.Save();
+            Assert.Equal(new[] { "Named", "Renamed" }, Directory.GetFiles(_inst.UserPath, "*.xml").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n));
         }
 
         [Fact]

@@ -53,6 +53,9 @@ namespace ConfigurationManager.Tests
             flag.Value = bool.FalseString;
             Assert.Equal("", flag.CommandValue());
             Assert.Equal("-no", Option("Bool", null).CommandValue());
+            var empty = new ConfigPageDataModel("Assembly", "", OptionType.Bool, null, null, "-yes", "-no", "", null);
+            empty.AddOption(new ConfigPageDataModel("Prefix", "", OptionType.Text, null, "-prefix", null, null, null, null));
+            Assert.False(empty.Children[0].IsEnabled);
             Assert.Throws<Exception>(() => Option("File", "-param").SetValueFromCommand("-other\tx"));
         }
 
@@ -62,7 +65,7 @@ namespace ConfigurationManager.Tests
             var file = Path.GetTempFileName();
             try
             {
-                File.WriteAllLines(file, new[] { "# comment", "ON ALL", "OFF LINES", "ON ARCS", "OFF LAY 3,7",
+                File.WriteAllLines(file, new[] { "# comment", "ON ALL", "OFF LINES", "ON ARCS", "OFF LAY 3,7", "OFF LAY 7", "ON XY",
                     "ON NOSHOW LAY 5", "ON NOSHOW STR", "ON FILTER top view", "ON DRA Sheet 1" });
                 var mask = new CADverterMaskModel();
                 mask.LoadMaskFile(file);
@@ -97,19 +100,36 @@ namespace ConfigurationManager.Tests
             {
                 var mask = new CADverterMaskModel();
                 mask.SetEntityMask("Lines,Arcs");
-                mask.LayerMask = "OFF ALL LAYS; ON LAY 1,2";
+                mask.LayerMask = "OFF ALL LAYS; ON LAY 1,2; OFF LAY 5";
                 mask.SetNoShowGeomLay(0);
                 mask.NoShowPMIMasked = true;
                 mask.FilterMask = "top";
                 mask.DrawingMasked = true;
                 mask.Drawing = "Sheet 1";
                 mask.SaveMaskFile(file);
-                Assert.Equal(new[] { "OFF ALL ENT", "ON Lines", "ON Arcs", "OFF ALL LAY", "ON LAY 1,2", "ON NOSHOW LAY 0",
-                    "ON NOSHOW PMI", "ON FILTER top", "ON DRA Sheet 1" }, File.ReadAllLines(file));
+                Assert.Equal(new[] { "OFF ALL ENT", "ON Lines", "ON Arcs", "OFF ALL LAY", "ON LAY 1,2", "OFF LAY 5",
+                    "ON NOSHOW LAY 0", "ON NOSHOW PMI", "ON FILTER top", "ON DRA Sheet 1" }, File.ReadAllLines(file));
+                mask.DrawingMasked = false;
+                mask.SaveMaskFile(file);
+                mask.LoadMaskFile(file);
+                Assert.False(mask.DrawingMasked);
             }
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AReadLegIsKnownByItsFileName()
+        {
+            using (var inst = new Installation())
+            {
+                var file = Path.Combine(inst.ConfigPath, "CATIA5_Read.trans.xml");
+                File.Copy(Path.Combine(inst.ConfigPath, "CATIA5_NX.xml"), file);
+                var definition = new ConfigDefinitionsModel(file);
+                Assert.True(definition.IsReadLeg);
+                Assert.Equal("CATIA5", definition.CADSystem);
             }
         }
 

@@ -217,10 +217,9 @@ namespace ConfigurationManager.Model
                                     value = -1;
 
                                 // Only the first three letters of the second word are compared, so
-                                // "LAYERS" matches "LAY" and "DRAWING" matches "DRA"; a second
-                                // word shorter than three characters throws here and aborts the
-                                // rest of the file through the outer catch.
-                                all = words[1].Substring(0, 3).ToUpper();
+                                // "LAYERS" matches "LAY" and "DRAWING" matches "DRA"; a shorter
+                                // second word is compared whole and matches none of them.
+                                all = words[1].Length >= 3 ? words[1].Substring(0, 3).ToUpper() : words[1].ToUpper();
 
                                 if (words.Length > 2 && words[2].Length >= 3)
                                     third = words[2].Substring(0, 3).ToUpper();
@@ -404,10 +403,10 @@ namespace ConfigurationManager.Model
                         if (_filterName != null)
                             sr.WriteLine("ON FILTER " + _filterName);
 
-                        // Any loaded state, including OFF, is saved as "ON DRA", followed by the
-                        // drawing name when there is one.
+                        // OFF is saved as "OFF DRA" and any other set state as "ON DRA", followed
+                        // by the drawing name when there is one.
                         if (_drawings != -1)
-                            sr.WriteLine("ON DRA" + (_drawing != null ? " " + _drawing : ""));
+                            sr.WriteLine((_drawings == 0 ? "OFF" : "ON") + " DRA" + (_drawing != null ? " " + _drawing : ""));
                     }
                 }
             }
@@ -562,14 +561,13 @@ namespace ConfigurationManager.Model
 
                 if (_type == "LAY")
                 {
-                    // Only one layer line is written, chosen by precedence ONLY, then ON, then
-                    // OFF, so layers with the other values are lost. For example {A:1, B:0} saves
-                    // just "ON LAY A".
+                    // One layer line per value, in the order ONLY, ON, OFF. For example {A:1,
+                    // B:0} saves "ON LAY A" and "OFF LAY B".
                     if (mask[2] != null)
                         masks.Add("ONLY LAY " + mask[2]);
-                    else if (mask[1] != null)
+                    if (mask[1] != null)
                         masks.Add("ON LAY " + mask[1]);
-                    else if (mask[0] != null)
+                    if (mask[0] != null)
                         masks.Add("OFF LAY " + mask[0]);
                 }
 
@@ -589,7 +587,8 @@ namespace ConfigurationManager.Model
 
             public void SetValue(string sName, int iValue)
             {
-                _masks.Add(sName, iValue);
+                // A name given twice keeps its last value.
+                _masks[sName] = iValue;
             }
         }
     }

@@ -68,17 +68,20 @@ namespace ConfigurationManager.Model
             _excludeWrite = copy._excludeWrite;
 
             foreach (IConfigPage page in copy._pages)
-                _pages.Add(page.Clone() as IConfigPage);
+            {
+                var clone = page.Clone() as IConfigPage;
+                clone.Changed += new Action(OnPageChanged);
+                _pages.Add(clone);
+            }
         }
 
         public ConfigDefinitionsModel(string fileName)
         {
             // [name].trans.xml
             int i = fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-            // The name is the file name cut at its last dot. For C:\d\Cat_Read.trans.xml this
-            // gives "Cat_Read.trans", and "Cat_Read" would only result if the path held no second
-            // extension.
-            _name = fileName.Substring(i, fileName.LastIndexOf('.') - i);
+            // The name is the file name cut at its first dot, so C:\d\Cat_Read.trans.xml gives
+            // "Cat_Read".
+            _name = fileName.Substring(i, fileName.IndexOf('.', i) - i);
 
             // read, write or direct
             if (_name.EndsWith("_Read"))

@@ -102,13 +102,13 @@ namespace ConfigurationManager.Model
             }
 
             // A start value of null falls back to the default; an empty start value does not, and
-            // Choice/Bool then resets to "false".
+            // Choice/Bool then resets to "False".
             _resetValue = _startValue ?? _defaultValue;
             if (string.IsNullOrWhiteSpace(_resetValue))
             {
                 if ((type == OptionType.Choice) || (type == OptionType.Bool))
                 {
-                    _resetValue = "false";
+                    _resetValue = bool.FalseString;
                 }
             }
             // Sets the user value through the Value setter so validation, child enabling and

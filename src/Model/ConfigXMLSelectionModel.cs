@@ -35,6 +35,8 @@ namespace ConfigurationManager.Model
             {
                 string line;
                 bool firstline = true;
+                // An empty list file keeps the publish folder.
+                _templatePath = _defaultPath;
                 using (var fs = new FileStream(_templateSelection, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (var file = new StreamReader(fs))
                 {

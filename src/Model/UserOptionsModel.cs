@@ -103,7 +103,7 @@ namespace ConfigurationManager.Model
 		public string Name {
 			get { return _name; }
 			// The new name is first passed through GetValidUserConfigName. The file is renamed
-			// only when it already exists, so an unsaved set keeps its old path.
+			// when it already exists, and an unsaved set takes the new path for its first save.
 			set {
 				if (_name != value) {
 					_name = Services.TranslatorService.Instance.GetValidUserConfigName (value);
@@ -112,6 +112,8 @@ namespace ConfigurationManager.Model
 						// File.Move throws if the target already exists. In that case _name has
 						// already changed but _fileName has not.
 						File.Move (_fileName, file);
+					}
+					if (_fileName != null) {
 						_fileName = file;
 					}
 					OnPropertyChanged ("Name");
@@ -234,8 +236,7 @@ namespace ConfigurationManager.Model
 		}
 
 		/// <summary>
-		/// Any parse or validation error is swallowed. The set keeps whatever pages were read
-		/// before the failure, possibly none.
+		/// Any parse or validation error reaches the caller, which skips the file.
 		/// </summary>
 		private void ReadXMLFile (string xmlFile)
 		{
@@ -298,7 +299,6 @@ namespace ConfigurationManager.Model
 						}
 					}
 				}
-			} catch {
 			} finally {
 				Directory.SetCurrentDirectory (currentJob);
 			}

@@ -53,8 +53,10 @@ namespace ConfigurationManager.Services
 
                 ActiveDialogList.Add(Tuple.Create(window, viewModel));
 
-                // Blocks until the window closes.
-                return window.ShowDialog();
+                // Blocks until the window closes; the closed dialog then leaves the list.
+                var result = window.ShowDialog();
+                ActiveDialogList.Remove(Tuple.Create(window, viewModel));
+                return result;
             }
 
             return null;

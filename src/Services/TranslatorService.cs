@@ -58,8 +58,8 @@ namespace ConfigurationManager.Services
                     // through the 64-bit machine registry.
                     if (exe != null && !File.Exists(exe))
                     {
-                        var reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                        var regKey = reg.OpenSubKey(@"SOFTWARE\PelmeRio\CADVerter", false);
+                        using var reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                        using var regKey = reg.OpenSubKey(@"SOFTWARE\PelmeRio\CADVerter", false);
                         if (regKey != null)
                         {
                             var valueNames = regKey.GetValueNames();

@@ -54,8 +54,9 @@ namespace ConfigurationManager.ViewModel
          _outputFile = Path.GetTempFileName();
 
          // Quotes are stripped from the file name because the whole command line is built by
-         // concatenation; a quote inside it would break the argument grouping.
-         RunProcess(StripQuotes(fileName) + " quiet \"ofile " + _outputFile + "\" models");
+         // concatenation; a quote inside it would break the argument grouping. The name is then
+         // quoted, so a path with spaces stays one argument.
+         RunProcess("\"" + StripQuotes(fileName) + "\" quiet \"ofile " + _outputFile + "\" models");
       }
 
       /// <summary>
@@ -73,9 +74,9 @@ namespace ConfigurationManager.ViewModel
          _mode = SelectionMode.Multiple;
 
          _outputFile = Path.GetTempFileName();
-         // Each option with spaces is wrapped in its own quotes so the viewer receives "ofile
-         // ...", "mn ..." and "find all sets" as single arguments.
-         RunProcess(StripQuotes(fileName) + " \"ofile " + _outputFile + "\" \"mn " + StripQuotes(model) + "\" \"find all sets\"");
+         // The file name and each option with spaces are wrapped in their own quotes so the viewer
+         // receives the file, "ofile ...", "mn ..." and "find all sets" as single arguments.
+         RunProcess("\"" + StripQuotes(fileName) + "\" \"ofile " + _outputFile + "\" \"mn " + StripQuotes(model) + "\" \"find all sets\"");
       }
       #endregion
 
@@ -213,6 +214,9 @@ namespace ConfigurationManager.ViewModel
                File.Delete(_outputFile);
                DispatcherService.Invoke(() =>
                {
+                  // After Cancel, which kills the viewer, the dialog is closed and shows nothing more.
+                  if (DialogResult == false)
+                     return;
                   if (_catiaItems.Count == 0)
                   {
                      DialogService.ShowErrorMessage("No data available", "The Catia data file is empty: " + _outputFile);
@@ -264,6 +268,8 @@ namespace ConfigurationManager.ViewModel
             {
                DispatcherService.Invoke(() =>
                {
+                  if (DialogResult == false)
+                     return;
                   DialogService.ShowErrorMessage("Failed to read data", "Could not read the Catia data file: " + _outputFile);
                   DialogResult = false;
                });

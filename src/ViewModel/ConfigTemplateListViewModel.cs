@@ -208,7 +208,8 @@ namespace ConfigurationManager.ViewModel
                {
                   while ((line = reader.ReadLine()) != null)
                   {
-                     if (readNewFile || (!string.IsNullOrWhiteSpace(line) && File.Exists(line)))
+                     // A line naming an XML file starts a new entry even when that file is missing.
+                     if (readNewFile || (!string.IsNullOrWhiteSpace(line) && (File.Exists(line) || line.EndsWith(".xml", System.StringComparison.OrdinalIgnoreCase))))
                      {
                         if (!string.IsNullOrWhiteSpace(fileName))
                         {

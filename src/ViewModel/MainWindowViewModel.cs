@@ -312,7 +312,9 @@ namespace ConfigurationManager.ViewModel
         private void OnDelete()
         {
             _model.DeleteOptions();
-            // Raised so the view re-reads whatever selection the model holds after the delete.
+            // Nothing is selected once the set is gone: the table is cleared and CanEditOptions and
+            // Description are raised, then the view is told of the empty selection.
+            UserOptions = null;
             OnPropertyChanged("UserOptions");
         }
 
